@@ -1,0 +1,83 @@
+using System;
+using System.Security;
+using System.Threading;
+using System.Runtime.CompilerServices;
+using System.Runtime.ConstrainedExecution;
+using System.Collections;
+
+namespace CrtImplementationDetails
+{
+	internal class ModuleUninitializer : Stack
+	{
+		private static object @lock;
+		internal static ModuleUninitializer _ModuleUninitializer;
+		[SecuritySafeCritical]
+		internal void AddHandler(EventHandler handler)
+		{
+			bool flag = false;
+			RuntimeHelpers.PrepareConstrainedRegions();
+			try
+			{
+				RuntimeHelpers.PrepareConstrainedRegions();
+				Monitor.Enter(@lock, ref flag);
+				RuntimeHelpers.PrepareDelegate(handler);
+				
+				base.Push(handler);
+			}
+			finally
+			{
+				if (flag)
+				{
+					Monitor.Exit(@lock);
+				}
+			}
+		}
+		[SecurityCritical]
+		static ModuleUninitializer()
+		{
+			ModuleUninitializer.@lock = new object();
+			ModuleUninitializer._ModuleUninitializer = new ModuleUninitializer();
+		}
+		[SecuritySafeCritical]
+		private ModuleUninitializer()
+		{
+			EventHandler handler = new EventHandler(this.SingletonDomainUnload);
+			AppDomain.CurrentDomain.DomainUnload += handler;
+			AppDomain.CurrentDomain.ProcessExit += handler;
+		}
+		[PrePrepareMethod, SecurityCritical]
+		private void SingletonDomainUnload(object source, EventArgs arguments)
+		{
+			bool flag = false;
+			RuntimeHelpers.PrepareConstrainedRegions();
+			try
+			{
+				RuntimeHelpers.PrepareConstrainedRegions();
+				Monitor.Enter(ModuleUninitializer.@lock, ref flag);
+				IEnumerator enumerator = base.GetEnumerator();
+				try
+				{
+					while (enumerator.MoveNext())
+					{
+						((EventHandler)enumerator.Current)(source, arguments);
+					}
+				}
+				finally
+				{
+					IDisposable disposable = enumerator as IDisposable;
+					if (disposable != null)
+					{
+						disposable.Dispose();
+					}
+				}
+			}
+			finally
+			{
+				if (flag)
+				{
+					Monitor.Exit(ModuleUninitializer.@lock);
+				}
+			}
+		}
+	}
+}
