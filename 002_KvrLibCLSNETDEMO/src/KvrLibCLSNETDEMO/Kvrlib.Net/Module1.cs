@@ -319,4 +319,43 @@ namespace Kvaser.Kvrlib
 			}
 		}
 	}
+
+	internal static class Module1
+	{
+		[DllImport("kvrlib")]
+		internal static extern int kvrConfigActiveProfileSet(int can_channel_no, int profile_number);
+
+		[DllImport("kvrlib")]
+		internal static extern void kvrConfigClose(int handle);
+
+		[DllImport("kvrlib")]
+		internal static extern int kvrConfigClear(int handle);
+
+		[DllImport("kvrlib")]
+		internal static extern int kvrNetworkConnectionTest(int handle, int active);
+
+		[DllImport("kvrlib")]
+		internal static extern int kvrWlanStartScan(int handle, int active, int bss_type, int domain);
+
+		[DllImport("kvrlib")]
+		internal static extern int kvrDiscoveryClose(int handle);
+
+		[DllImport("kvrlib")]
+		internal static extern int kvrDiscoveryStart(int handle, uint delay_ms, uint timeout_ms);
+
+		[DllImport("kvrlib")]
+		internal static extern int kvrDiscoveryStartEx(int handle, uint delay_ms, uint timeout_ms, int add_stored);
+
+		[DllImport("kvrlib")]
+		internal static extern int kvrDiscoveryClearDevicesAtExit(int onoff);
+
+		[DllImport("kvrlib")]
+		internal static extern ushort kvrGetVersion();
+
+		[DllImport("kvrlib")]
+		internal static extern void kvrInitializeLibrary();
+
+		[DllImport("kvrlib")]
+		internal static extern void kvrUnloadLibrary();
+	}
 }
