@@ -458,7 +458,7 @@ namespace HostedNetAp {
                             WlanFreeMemory(connSettingsPtr);
                         }
 
-                        return (Encoding.ASCII.GetString(connSettings.hostedNetworkSSID.ucSSID));
+                        return (Encoding.ASCII.GetString(connSettings.hostedNetworkSSID.ucSSID, 0, (int)connSettings.hostedNetworkSSID.uSSIDLength));
                     }
             }
         }
