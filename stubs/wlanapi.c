@@ -35,8 +35,13 @@ typedef struct {
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 static char open_handles[MAX_HANDLES];
 static CONNECTION_SETTINGS settings;
-static int passphrase_set;
-static enum state state = unavailable;
+static int passphrase_set, started;
+
+static enum state state(void)
+{
+    if (!settings.hostedNetworkSSID.uSSIDLength || !passphrase_set) return unavailable;
+    return started ? active : idle;
+}
 
 /* Handles are slot numbers 1..MAX_HANDLES; takes the lock when the handle is open. */
 static int lock_handle(void *handle)
@@ -79,15 +84,15 @@ uint32_t WlanCloseHandle(void *handle, void *reserved)
 uint32_t WlanHostedNetworkStartUsing(void *handle, int *fail_reason, void *reserved)
 {
     if (!lock_handle(handle)) return ERROR_INVALID_HANDLE;
-    if (state == unavailable) return answer(ERROR_INVALID_STATE, reason_bad_parameters, fail_reason);
-    state = active;
+    if (state() == unavailable) return answer(ERROR_INVALID_STATE, reason_bad_parameters, fail_reason);
+    started = 1;
     return answer(ERROR_SUCCESS, reason_success, fail_reason);
 }
 
 uint32_t WlanHostedNetworkStopUsing(void *handle, int *fail_reason, void *reserved)
 {
     if (!lock_handle(handle)) return ERROR_INVALID_HANDLE;
-    if (state == active) state = idle;
+    started = 0;
     return answer(ERROR_SUCCESS, reason_success, fail_reason);
 }
 
@@ -108,7 +113,6 @@ uint32_t WlanHostedNetworkSetProperty(void *handle, int op, uint32_t size, void 
     settings.hostedNetworkSSID.uSSIDLength = given->hostedNetworkSSID.uSSIDLength;
     memcpy(settings.hostedNetworkSSID.ucSSID, given->hostedNetworkSSID.ucSSID, given->hostedNetworkSSID.uSSIDLength);
     settings.dwMaxNumberOfPeers = given->dwMaxNumberOfPeers;
-    if (state == unavailable && passphrase_set) state = idle;
     return answer(ERROR_SUCCESS, reason_success, fail_reason);
 }
 
@@ -120,7 +124,6 @@ uint32_t WlanHostedNetworkSetSecondaryKey(void *handle, uint32_t key_length, uns
     if (!is_passphrase || key_length < 9 || key_length > 64 || strnlen((char *)key, key_length) != key_length - 1)
         return answer(ERROR_INVALID_PARAMETER, reason_bad_parameters, fail_reason);
     passphrase_set = 1;
-    if (state == unavailable && settings.hostedNetworkSSID.uSSIDLength) state = idle;
     return answer(ERROR_SUCCESS, reason_success, fail_reason);
 }
 
@@ -128,7 +131,7 @@ uint32_t WlanHostedNetworkQueryStatus(void *handle, HOSTED_NETWORK_STATUS **stat
 {
     if (!lock_handle(handle)) return ERROR_INVALID_HANDLE;
     if (!(*status = calloc(1, sizeof **status))) return answer(ERROR_NOT_ENOUGH_MEMORY, reason_success, NULL);
-    (*status)->HostedNetworkState = state;
+    (*status)->HostedNetworkState = state();
     return answer(ERROR_SUCCESS, reason_success, NULL);
 }
 
