@@ -10,41 +10,41 @@ namespace Kvaser.Kvrlib
 
 		public static Kvrlib.Status ConfigActiveProfileSet(int can_channel_no, int profile_number)
 		{
-			return (Kvrlib.Status)Module1.kvrConfigActiveProfileSet(can_channel_no, profile_number);
+			return (Kvrlib.Status)NativeMethods.kvrConfigActiveProfileSet(can_channel_no, profile_number);
 		}
 
 		public static void ConfigClose(Kvrlib.ConfigHnd ch)
 		{
-			Module1.kvrConfigClose(ch.handle);
+			NativeMethods.kvrConfigClose(ch.handle);
 		}
 
 		public static Kvrlib.Status ConfigClear(Kvrlib.ConfigHnd ch)
 		{
-			return (Kvrlib.Status)Module1.kvrConfigClear(ch.handle);
+			return (Kvrlib.Status)NativeMethods.kvrConfigClear(ch.handle);
 		}
 
 		public static Kvrlib.Status NetworkConnectionTest(Kvrlib.ConfigHnd ch, int active)
 		{
-			return (Kvrlib.Status)Module1.kvrNetworkConnectionTest(ch.handle, active);
+			return (Kvrlib.Status)NativeMethods.kvrNetworkConnectionTest(ch.handle, active);
 		}
 
 		public static Kvrlib.Status WlanStartScan(Kvrlib.ConfigHnd ch, int active,
 		                                          Kvrlib.Bss bss_type,
 		                                          Kvrlib.RegulatoryDomain domain)
 		{
-			return (Kvrlib.Status)Module1.kvrWlanStartScan(ch.handle, active,
+			return (Kvrlib.Status)NativeMethods.kvrWlanStartScan(ch.handle, active,
 			                                               (int)bss_type, (int)domain);
 		}
 
 		public static Kvrlib.Status DiscoveryClose(Kvrlib.DiscoveryHnd dh)
 		{
-			return (Kvrlib.Status)Module1.kvrDiscoveryClose(dh.handle);
+			return (Kvrlib.Status)NativeMethods.kvrDiscoveryClose(dh.handle);
 		}
 
 		public static Kvrlib.Status DiscoveryStart(Kvrlib.DiscoveryHnd dh,
 		                                           int delay_ms, int timeout_ms)
 		{
-			return (Kvrlib.Status)Module1.kvrDiscoveryStart(dh.handle,
+			return (Kvrlib.Status)NativeMethods.kvrDiscoveryStart(dh.handle,
 			                                                (uint)delay_ms,
 			                                                (uint)timeout_ms);
 		}
@@ -53,7 +53,7 @@ namespace Kvaser.Kvrlib
 		                                             int delay_ms, int timeout_ms,
 		                                             int add_stored)
 		{
-			return (Kvrlib.Status)Module1.kvrDiscoveryStartEx(dh.handle,
+			return (Kvrlib.Status)NativeMethods.kvrDiscoveryStartEx(dh.handle,
 			                                                  (uint)delay_ms,
 			                                                  (uint)timeout_ms,
 			                                                  add_stored);
@@ -62,22 +62,22 @@ namespace Kvaser.Kvrlib
 		public static Kvrlib.Status DiscoveryClearDevicesAtExit(
 		    [MarshalAs(UnmanagedType.U1)] bool onoff)
 		{
-			return (Kvrlib.Status)Module1.kvrDiscoveryClearDevicesAtExit(onoff ? 1 : 0);
+			return (Kvrlib.Status)NativeMethods.kvrDiscoveryClearDevicesAtExit(onoff ? 1 : 0);
 		}
 
 		public static ushort GetVersion()
 		{
-			return Module1.kvrGetVersion();
+			return NativeMethods.kvrGetVersion();
 		}
 
 		public static void InitializeLibrary()
 		{
-			Module1.kvrInitializeLibrary();
+			NativeMethods.kvrInitializeLibrary();
 		}
 
 		public static void UnloadLibrary()
 		{
-			Module1.kvrUnloadLibrary();
+			NativeMethods.kvrUnloadLibrary();
 		}
 
 		public enum Accessibility
@@ -320,7 +320,7 @@ namespace Kvaser.Kvrlib
 		}
 	}
 
-	internal static class Module1
+	internal static class NativeMethods
 	{
 		[DllImport("kvrlib")]
 		internal static extern int kvrConfigActiveProfileSet(int can_channel_no, int profile_number);
