@@ -295,9 +295,8 @@ namespace Kvaser.Kvrlib
 				this.fw_major_ver = 0;
 				this.fw_minor_ver = 0;
 				this.fw_build_ver = 0;
-				string name;
-				this.host_name = (name = "");
-				this.name = name;
+				this.name = "";
+				this.host_name = "";
 				this.usage = Kvrlib.DeviceUsage.UNKNOWN;
 				this.accessibility = Kvrlib.Accessibility.UNKNOWN;
 				this.accessibility_pwd = new byte[256];
