@@ -184,28 +184,28 @@ namespace HostedNetAp {
         [DllImport("wlanapi.dll", SetLastError = true)]
         private static extern uint WlanCloseHandle(IntPtr hClientHandle, IntPtr pReserved);
 
-        [DllImport("Wlanapi.dll", SetLastError = true)]
+        [DllImport("wlanapi.dll", SetLastError = true)]
         private static extern uint WlanHostedNetworkStartUsing(IntPtr hClientHandle, out WLAN_HOSTED_NETWORK_REASON pFailReason, IntPtr pvReserved);
 
-        [DllImport("Wlanapi.dll", SetLastError = true)]
+        [DllImport("wlanapi.dll", SetLastError = true)]
         private static extern uint WlanHostedNetworkStopUsing(IntPtr hClientHandle, out WLAN_HOSTED_NETWORK_REASON pFailReason, IntPtr pvReserved);
 
-        [DllImport("Wlanapi.dll", SetLastError = true)]
+        [DllImport("wlanapi.dll", SetLastError = true)]
         private static extern uint WlanHostedNetworkForceStop(IntPtr hClientHandle, out WLAN_HOSTED_NETWORK_REASON pFailReason, IntPtr pvReserved);
 
-        [DllImport("Wlanapi.dll", SetLastError = true)]
+        [DllImport("wlanapi.dll", SetLastError = true)]
         private static extern uint WlanHostedNetworkSetProperty(IntPtr hClientHandle, WLAN_HOSTED_NETWORK_OPCODE OpCode, uint dwDataSize, IntPtr pvData, out WLAN_HOSTED_NETWORK_REASON pFailReason, IntPtr pvReserved);
 
-        [DllImport("Wlanapi.dll", SetLastError = true)]
+        [DllImport("wlanapi.dll", SetLastError = true)]
         private static extern uint WlanHostedNetworkQueryProperty(IntPtr hClientHandle, WLAN_HOSTED_NETWORK_OPCODE OpCode, out int pdwDataSize, out IntPtr pvData, out WLAN_HOSTED_NETWORK_REASON pFailReason, IntPtr pvReserved);
 
-        [DllImport("Wlanapi.dll", SetLastError = true)]
+        [DllImport("wlanapi.dll", SetLastError = true)]
         private static extern uint WlanHostedNetworkSetSecondaryKey(IntPtr hClientHandle, uint dwKeyLength, IntPtr pucKeyData, [In,MarshalAs(UnmanagedType.Bool)] bool bIsPassPhrase, [In,MarshalAs(UnmanagedType.Bool)] bool bPersistent, out WLAN_HOSTED_NETWORK_REASON pFailReason, IntPtr pvReserved);
 
-        [DllImport("Wlanapi.dll", SetLastError = true)]
+        [DllImport("wlanapi.dll", SetLastError = true)]
         private static extern uint WlanHostedNetworkQueryStatus(IntPtr hClientHandle, out IntPtr pWlanHostedNetworkStatus, IntPtr pvReserved);
 
-        [DllImport("Wlanapi.dll", SetLastError = true)]
+        [DllImport("wlanapi.dll", SetLastError = true)]
         public static extern void WlanFreeMemory(IntPtr pMemory);
 
         struct DOT11_SSID
